@@ -1,0 +1,109 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Storage;
+using Daybreak.Core.Collision;
+using Daybreak.Core.Graphics;
+using Daybreak.Core.Graphics.Particles;
+using Microsoft.Xna.Framework.Graphics.PackedVector;
+
+namespace Daybreak.Core.Scene {
+    public abstract class PipelineBehavior {
+
+        /// <summary>
+        /// Limit for pipeline behaviors used within the engine.
+        /// You can still create additional types for your games and exceed this limit,
+        /// but they will be slightly slower because of this implementation.
+        /// </summary>
+        public static int Limit = 60;
+        /// <summary>
+        /// Shared by every OfType&lt;T&gt;. Each closed generic type takes the next value once,
+        /// when its static field is initialized, so indices follow initialization order, not
+        /// declaration order.
+        /// </summary>
+        private static int BehaviorTypeCounter = 0;
+
+        // Empty in this base class so subclasses don't have to override it unless
+        // they want to.
+        protected internal virtual void OnAddToEntity(Entity entity) {
+        }
+
+        /// <summary>
+        /// Descendants should use this class to define/index custom behavior types.
+        /// </summary>
+        /// <typeparam name="T">The behavior type this index is for.</typeparam>
+        public class OfType<T> where T : PipelineBehavior {
+            /// <summary>
+            /// Generic statics exist once per closed type, so each T keeps one fixed index.
+            /// </summary>
+            public static readonly int Index = BehaviorTypeCounter++;
+        }
+    }
+}
+
+namespace Daybreak.Core.Scene.Pipeline {
+
+    public class VisualParticles : PipelineBehavior {
+
+        public ParticleSystem Particles;
+        public BoundingSphere BSphere;
+
+
+        /// <summary>
+        /// Initialize runs before LoadGraphicsContent, and both run here, so the system is ready
+        /// before any entity attaches it.
+        /// </summary>
+        public VisualParticles(ParticleSystem ps) {
+            Particles = ps;
+            ps.Initialize();
+
+            ps.LoadGraphicsContent(true);
+        }
+
+        // Hook up messages.
+        protected internal override void OnAddToEntity(Entity entity) {
+            entity.ListenFor<RenderMessage>(OnRender);
+            entity.ListenFor<UpdateBoundsMessage>(OnUpdateBounds);
+            entity.ListenFor<UpdateMessage>(OnUpdate);
+        }
+
+        /// <summary>
+        /// Nothing is drawn here. The matrix is stored on the system, and the system is queued on
+        /// the scene's deferred list.
+        /// </summary>
+        private void OnRender(Entity owner, ref RenderMessage msg, int level) {
+            Particles.WVPMatrix = msg.WorldViewProjection;
+            msg.Scene.DeferredList.Add(Particles);
+        }
+
+        public void OnUpdate(Entity owner, ref UpdateMessage msg, int level) {
+            Particles.Update(msg.Time);
+        }
+
+        public void OnUpdateBounds(Entity owner, ref UpdateBoundsMessage msg, int level) {
+        }
+    }
+
+    public class VisualMaterial : PipelineBehavior {
+
+        public ICustomMaterial Material;
+
+        public VisualMaterial(ICustomMaterial material) {
+            Material = material;
+        }
+
+        // Hook up messages.
+        protected internal override void OnAddToEntity(Entity entity) {
+            entity.ListenFor<RenderMessage>(OnRender);
+        }
+
+        /// <summary>
+        /// Writes a shared pipeline slot, not per-entity state. The value stays until another
+        /// handler overwrites it.
+        /// </summary>
+        private void OnRender(Entity owner, ref RenderMessage msg, int level) {
+            Pipeline<CurrentMaterial>.Parameter.Material = Material;
+            HtmlLog.LogCurrentMethod(owner);
+        }
+    }
+}
