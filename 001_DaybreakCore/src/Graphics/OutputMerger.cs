@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Daybreak.Core.Collections;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Daybreak.Core.Geometry;
+using Pipeline = Daybreak.Core.Scene.Pipeline;
 using Daybreak.Core.Scene;
 using Daybreak.Core.Graphics.Gui;
 using Microsoft.Xna.Framework.Input;
@@ -246,10 +245,10 @@ namespace Daybreak.Core.Graphics
             {
                 Pipeline.Transform transf = owner.Get<Pipeline.Transform>();
                 // An entity without a Transform leaves the parameter unchanged. The value itself
-                // comes from msg.WorldMatrix, not from the Transform.
+                // comes from msg.WorldViewProjection, which the Transform wrote.
                 if (transf == null)
                     return;
-                parameter.Value.SetValue(msg.WorldMatrix);
+                parameter.Value.SetValue(msg.WorldViewProjection);
             }
         }
     }

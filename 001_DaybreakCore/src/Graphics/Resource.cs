@@ -71,7 +71,6 @@ namespace Daybreak.Core.Graphics
 
             this.initialized = true;
 
-            throw new InvalidOperationException("This instance of Resource hould not be used");
         }
 
         /// <summary>

@@ -1,11 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
-using Daybreak.Core.Collision;
 using Daybreak.Core.Graphics;
 using Daybreak.Core.Graphics.Particles;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace Daybreak.Core.Scene {
     public abstract class PipelineBehavior {

@@ -2,6 +2,7 @@ using Daybreak.Core.Resources;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Daybreak.Core.Graphics;
+using Daybreak.Core.Scene.Pipeline;
 
 namespace Daybreak.Core.Scene.Activities
 {
@@ -25,7 +26,7 @@ namespace Daybreak.Core.Scene.Activities
 
             // Sets a shared pipeline parameter, so other materials can sample this sky cube as
             // well.
-            Pipeline.Pipeline<DiffuseSkyCubeTexture>.Parameter.Value = cubeTexture;
+            Pipeline<DiffuseSkyCubeTexture>.Parameter.Value = cubeTexture;
 
             cubeMapEffect.BgIntensity = 1f;
             cubeMapEffect.BgTexture = cubeTexture;

@@ -1,0 +1,9 @@
+namespace Daybreak.Core.Input
+{
+    public enum MouseButtons
+    {
+        Left,
+        Right,
+        Middle
+    }
+}

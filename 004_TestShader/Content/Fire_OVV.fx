@@ -1,0 +1,1 @@
+// Blank placeholder for the fire shader (techniques TransformTexture).
