@@ -12,7 +12,7 @@ namespace Daybreak.Core
     /// </summary>
     public static class HtmlLog
     {
-        public static string FileName = "DaybreakLog.html";
+        const string FileName = "DaybreakLog.html";
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LogCurrentMethod(object owner)

@@ -26,8 +26,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color Gray { get { return new Color(128, 128, 128); } }
         public static Color CornflowerBlue { get { return new Color(100, 149, 237); } }
 
-        public static bool operator ==(Color a, Color b) { return a.Equals(b); }
-        public static bool operator !=(Color a, Color b) { return !a.Equals(b); }
         public bool Equals(Color o) { return R == o.R && G == o.G && B == o.B && A == o.A; }
         public override bool Equals(object obj) { return obj is Color && Equals((Color)obj); }
         public override int GetHashCode() { return R | G << 8 | B << 16 | A << 24; }

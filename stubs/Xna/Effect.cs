@@ -89,7 +89,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public float GetValueSingle() { return (float)value; }
         public Matrix GetValueMatrix() { return (Matrix)value; }
-        public Vector3 GetValueVector3() { return (Vector3)value; }
         public Vector4 GetValueVector4() { return (Vector4)value; }
         public Texture2D GetValueTexture2D() { return (Texture2D)value; }
         public TextureCube GetValueTextureCube() { return (TextureCube)value; }

@@ -25,8 +25,6 @@ namespace Microsoft.Xna.Framework
 
     public class GameTime
     {
-        public GameTime() { }
-
         public GameTime(TimeSpan totalRealTime, TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime)
         {
             TotalGameTime = totalGameTime;
@@ -53,8 +51,7 @@ namespace Microsoft.Xna.Framework
 
     public class GameComponent
     {
-        public GameComponent(Game game) { Game = game; }
-        public Game Game { get; private set; }
+        public GameComponent(Game game) { }
         public virtual void Initialize() { }
         public virtual void Update(GameTime gameTime) { }
     }

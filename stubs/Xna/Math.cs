@@ -6,10 +6,8 @@ namespace Microsoft.Xna.Framework
 {
     public static class MathHelper
     {
-        public const float Pi = (float)Math.PI;
         public const float PiOver2 = (float)(Math.PI / 2);
         public const float PiOver4 = (float)(Math.PI / 4);
-        public const float TwoPi = (float)(Math.PI * 2);
     }
 
     public struct Point
@@ -66,13 +64,9 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Vector3 operator -(Vector3 v) { return new Vector3(-v.X, -v.Y, -v.Z); }
         public static Vector3 operator *(Vector3 v, float s) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
-        public static Vector3 operator /(Vector3 v, float s) { return v * (1 / s); }
-        public static bool operator ==(Vector3 a, Vector3 b) { return a.Equals(b); }
-        public static bool operator !=(Vector3 a, Vector3 b) { return !a.Equals(b); }
         public bool Equals(Vector3 o) { return X == o.X && Y == o.Y && Z == o.Z; }
         public override bool Equals(object obj) { return obj is Vector3 && Equals((Vector3)obj); }
         public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode() * 7 ^ Z.GetHashCode() * 13; }
-        public override string ToString() { return string.Format("{{X:{0} Y:{1} Z:{2}}}", X, Y, Z); }
     }
 
     public struct Vector4 : IEquatable<Vector4>
@@ -80,8 +74,6 @@ namespace Microsoft.Xna.Framework
         public float X, Y, Z, W;
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
 
-        public static bool operator ==(Vector4 a, Vector4 b) { return a.Equals(b); }
-        public static bool operator !=(Vector4 a, Vector4 b) { return !a.Equals(b); }
         public bool Equals(Vector4 o) { return X == o.X && Y == o.Y && Z == o.Z && W == o.W; }
         public override bool Equals(object obj) { return obj is Vector4 && Equals((Vector4)obj); }
         public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode() * 7 ^ Z.GetHashCode() * 13 ^ W.GetHashCode() * 17; }
@@ -202,8 +194,6 @@ namespace Microsoft.Xna.Framework
             return new Matrix(r[0], r[1], r[2], r[3], r[4], r[5], r[6], r[7], r[8], r[9], r[10], r[11], r[12], r[13], r[14], r[15]);
         }
 
-        public static bool operator ==(Matrix a, Matrix b) { return a.Equals(b); }
-        public static bool operator !=(Matrix a, Matrix b) { return !a.Equals(b); }
         public bool Equals(Matrix o)
         {
             float[] a = ToArray(), b = o.ToArray();

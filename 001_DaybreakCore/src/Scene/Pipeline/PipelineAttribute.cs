@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -27,70 +28,36 @@ namespace Daybreak.Core.Scene.Pipeline
     /// <summary>
     /// Like the texture attributes, a new value goes on to the handler and an equal one is skipped.
     /// </summary>
-    public class MatrixAttribute : PipelineAttribute
+    public abstract class ValueAttribute<T> : PipelineAttribute where T : struct, IEquatable<T>
     {
-        private Matrix matrix;
-        public Matrix Value
+        private T value;
+        public T Value
         {
-            get { return matrix; }
+            get { return value; }
             set
             {
-                if (matrix == value)
+                if (this.value.Equals(value))
                     return;
-                matrix = value;
+                this.value = value;
                 if (Handler != null)
-                    Handler.SetValue(matrix);
+                    ApplyToParameter(Handler);
             }
-        }
-
-        protected override void ApplyToParameter(EffectParameter param)
-        {
-            param.SetValue(matrix);
         }
     }
 
-    public class Vector3Attribute : PipelineAttribute
+    public class MatrixAttribute : ValueAttribute<Matrix>
     {
-        private Vector3 vector;
-        public Vector3 Value
-        {
-            get { return vector; }
-            set
-            {
-                if (vector == value)
-                    return;
-                vector = value;
-                if (Handler != null)
-                    Handler.SetValue(vector);
-            }
-        }
-
-        protected override void ApplyToParameter(EffectParameter param)
-        {
-            param.SetValue(vector);
-        }
+        protected override void ApplyToParameter(EffectParameter param) { param.SetValue(Value); }
     }
 
-    public class Vector4Attribute : PipelineAttribute
+    public class Vector3Attribute : ValueAttribute<Vector3>
     {
-        private Vector4 vector;
-        public Vector4 Value
-        {
-            get { return vector; }
-            set
-            {
-                if (vector == value)
-                    return;
-                vector = value;
-                if (Handler != null)
-                    Handler.SetValue(vector);
-            }
-        }
+        protected override void ApplyToParameter(EffectParameter param) { param.SetValue(Value); }
+    }
 
-        protected override void ApplyToParameter(EffectParameter param)
-        {
-            param.SetValue(vector);
-        }
+    public class Vector4Attribute : ValueAttribute<Vector4>
+    {
+        protected override void ApplyToParameter(EffectParameter param) { param.SetValue(Value); }
     }
 
     public class ViewProjectionMatrix : MatrixAttribute { }
