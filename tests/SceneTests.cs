@@ -150,6 +150,7 @@ namespace Tests
             big.Append("f 0 1 32769\n");
             File.WriteAllText(Path.Combine(root, "big.mesh"), big.ToString());
             Geometry large = geometries.Load("big", 1).Geometry;
+            File.Delete(Path.Combine(root, "big.mesh"));
             Assert.Equal(new short[] { 0, 1, unchecked((short)32769) }, large.Indices);
             Assert.Equal(1, large.PrimitiveCount);
         }
