@@ -67,7 +67,7 @@ namespace Microsoft.Xna.Framework.Graphics
             {
                 EffectParameter parameter;
                 if (!parameters.TryGetValue(name, out parameter))
-                    parameters.Add(name, parameter = new EffectParameter(name));
+                    parameters.Add(name, parameter = new EffectParameter());
                 return parameter;
             }
         }
@@ -77,9 +77,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         object value;
 
-        internal EffectParameter(string name) { Name = name; }
-
-        public string Name { get; private set; }
+        internal EffectParameter() { }
 
         public void SetValue(float value) { this.value = value; }
         public void SetValue(Matrix value) { this.value = value; }
