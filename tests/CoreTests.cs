@@ -129,6 +129,7 @@ namespace Tests
             public WatchedSpriteRender(GraphicsDevice device) : base(device) { }
             public int Queued { get { return _vertexCount / 4; } }
             public string Technique { get { return _renderEffect.CurrentTechnique.Name; } }
+            public Vector3 Corner(int index) { return _vertices[index].Position; }
         }
 
         [Fact]
@@ -154,6 +155,10 @@ namespace Tests
                 sprites.Draw(b, Vector2.Zero);
             Assert.Equal(new object[] { 256 }, device.Drawn);
             Assert.Equal(0, sprites.Queued);
+
+            sprites.Draw(a, new Vector2(5, 6), new Rectangle(2, 2, 4, 6), Color.White);
+            Assert.Equal(new Vector3(4.5f, 5.5f, 0), sprites.Corner(0));
+            Assert.Equal(new Vector3(8.5f, 11.5f, 0), sprites.Corner(2));
         }
 
         [Fact]

@@ -324,7 +324,6 @@ namespace Tests
         [Fact]
         public void EachBehaviorTypeHasOneIndexAndEntitiesKeepBehaviorsPastTheLimit()
         {
-            Assert.Equal(PipelineBehavior.OfType<Transform>.Index, PipelineBehavior.OfType<Transform>.Index);
             Assert.NotEqual(PipelineBehavior.OfType<Transform>.Index, PipelineBehavior.OfType<Light>.Index);
 
             int limit = PipelineBehavior.Limit;

@@ -41,10 +41,10 @@ namespace Daybreak.Core.Graphics
             white.SetData(new Color[] { Color.White });
         }
 
-        public GraphicsDevice Device { get; private set; }
-        public EffectPool DefaultEffectPool { get; private set; }
-        public BaseCamera DefaultCamera { get; private set; }
-        public RenderProfiler Profiler { get; private set; }
+        public GraphicsDevice Device;
+        public EffectPool DefaultEffectPool;
+        public BaseCamera DefaultCamera;
+        public RenderProfiler Profiler;
 
         /// <summary>
         /// Setting it binds each pipeline attribute to the shader's parameter of the attribute's

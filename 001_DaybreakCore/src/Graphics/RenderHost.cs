@@ -21,12 +21,12 @@ namespace Daybreak.Core.Graphics
             Factory = new Factory(this);
         }
 
-        public GraphicsDeviceManager DeviceManager { get; private set; }
-        public ContentManager ContentManager { get; private set; }
+        public GraphicsDeviceManager DeviceManager;
+        public ContentManager ContentManager;
         public GraphicsDevice Device { get { return DeviceManager.GraphicsDevice; } }
-        public RenderAdapter Renderer { get; private set; }
-        public OutputMerger OutputMerger { get; private set; }
-        public Factory Factory { get; private set; }
+        public RenderAdapter Renderer;
+        public OutputMerger OutputMerger;
+        public Factory Factory;
 
         public SceneGraph CreateSceneLayer(string name, int distance)
         {

@@ -31,7 +31,7 @@ namespace Daybreak.Core.Graphics
             Semantic = semantic;
         }
 
-        public string Semantic { get; private set; }
+        public string Semantic;
     }
 
     /// <summary>

@@ -134,13 +134,13 @@ namespace Daybreak.Core.Graphics
         public bool Draw(Texture2D texture, Rectangle destination, Color color) { return Draw(texture, destination, null, CustomColors(color), 0, Vector2.Zero); }
         public bool Draw(Texture2D texture, Rectangle destination, Color[] color) { return Draw(texture, destination, null, color, 0, Vector2.Zero); }
 
-        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color) { return Draw(texture, new Rectangle((int)position.X, (int)position.Y, texture.Width, texture.Height), source, CustomColors(color), 0, Vector2.Zero); }
-        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color[] color) { return Draw(texture, new Rectangle((int)position.X, (int)position.Y, texture.Width, texture.Height), source, color, 0, Vector2.Zero); }
+        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color) { return Draw(texture, CalculateDestinationRectangle(position, 1, texture, source), source, CustomColors(color), 0, Vector2.Zero); }
+        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color[] color) { return Draw(texture, CalculateDestinationRectangle(position, 1, texture, source), source, color, 0, Vector2.Zero); }
         public bool Draw(Texture2D texture, Rectangle destination, Rectangle? source, Color color) { return Draw(texture, destination, source, CustomColors(color), 0, Vector2.Zero); }
         public bool Draw(Texture2D texture, Rectangle destination, Rectangle? source, Color[] color) { return Draw(texture, destination, source, color, 0, Vector2.Zero); }
 
-        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color, float rotation, Vector2 origin) { return Draw(texture, new Rectangle((int)position.X, (int)position.Y, texture.Width, texture.Height), source, CustomColors(color), rotation, origin); }
-        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color[] color, float rotation, Vector2 origin) { return Draw(texture, new Rectangle((int)position.X, (int)position.Y, texture.Width, texture.Height), source, color, rotation, origin); }
+        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color, float rotation, Vector2 origin) { return Draw(texture, CalculateDestinationRectangle(position, 1, texture, source), source, CustomColors(color), rotation, origin); }
+        public bool Draw(Texture2D texture, Vector2 position, Rectangle? source, Color[] color, float rotation, Vector2 origin) { return Draw(texture, CalculateDestinationRectangle(position, 1, texture, source), source, color, rotation, origin); }
         public bool Draw(Texture2D texture, Rectangle destination, Rectangle? source, Color color, float rotation, Vector2 origin) { return Draw(texture, destination, source, CustomColors(color), rotation, origin); }
 
         //Scalers

@@ -14,6 +14,6 @@ namespace Daybreak.Core.Net
             Name = name;
         }
 
-        public string Name { get; private set; }
+        public string Name;
     }
 }
