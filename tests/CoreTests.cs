@@ -114,6 +114,7 @@ namespace Tests
             manager.ApplyChanges();
             ((IGraphicsDeviceManager)manager).CreateDevice();
             resource.Dispose();
+            manager.ApplyChanges();
             Assert.Equal("LulULU", resource.Calls);
             Assert.Throws<InvalidOperationException>(() => resource.Initialize());
             Assert.Throws<ArgumentNullException>(() => new CountingResource(null));

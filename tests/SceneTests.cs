@@ -137,9 +137,10 @@ namespace Tests
             Assert.Equal(new short[] { 0, 2, 1, 2, 0, 3 }, cw.Indices.Take(6));
 
             string root = host.ContentManager.RootDirectory;
-            File.WriteAllText(Path.Combine(root, "quad.mesh"), "v -1 -1 0 0 0 1 0 1\nv 1 -1 0 0 0 1 1 1\nv 1 1 0 0 0 1 1 0\nv -1 1 0 0 0 1 0 0\nf 0 1 2\nf 0 2 3\n");
+            File.WriteAllText(Path.Combine(root, "quad.mesh"), "v -1 -1 1 0 0 1 0 1\nv 1 -1 1 0 0 1 1 1\nv 1 1 1 0 0 1 1 0\nv -1 1 1 0 0 1 0 0\nf 0 1 2\nf 0 2 3\n");
             Geometry quad = geometries.Load("quad", 2).Geometry;
-            Assert.Equal(new Vector3(2, 2, 0), quad.Vertices[2].Position);
+            Assert.Equal(new Vector3(2, 2, 2), quad.Vertices[2].Position);
+            Assert.Equal(new Vector3(0, 0, 2), quad.BSphere.Center);
             Assert.InRange(quad.BSphere.Radius, 2.828f, 2.829f);
             Assert.Equal(new short[] { 0, 1, 2, 0, 2, 3 }, quad.Indices);
 

@@ -8,7 +8,7 @@ namespace Daybreak.Core
     /// Runs a program on its own thread and measures that thread's processor time against the
     /// machine-wide processor counter.
     /// </summary>
-    public class Cpu
+    public class Cpu : IDisposable
     {
         private Thread _thread;
         static int ProcessID = Process.GetCurrentProcess().Id;
@@ -69,8 +69,9 @@ namespace Daybreak.Core
                 {
                     double totalProcessorTime = _threadInfo.TotalProcessorTime.TotalMilliseconds;
                     // Milliseconds used since the last read, divided by total processor percent;
-                    // e.g. 50 ms at 25% gives 2.
-                    float totalCpuUsage = (float)((totalProcessorTime - oldCpuUsage) / (CurrentCpuUsage));
+                    // e.g. 50 ms at 25% gives 2. A counter reading of 0 gives 0.
+                    float currentCpuUsage = CurrentCpuUsage;
+                    float totalCpuUsage = currentCpuUsage == 0 ? 0 : (float)((totalProcessorTime - oldCpuUsage) / (currentCpuUsage));
                     oldCpuUsage = totalProcessorTime;
                     return totalCpuUsage;
                 }
@@ -84,6 +85,11 @@ namespace Daybreak.Core
                 // The first NextValue on a new counter returns 0.
                 return (_cpuCounter.NextValue());
             }
+        }
+
+        public void Dispose()
+        {
+            _cpuCounter.Dispose();
         }
 
 

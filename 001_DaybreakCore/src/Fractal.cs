@@ -208,7 +208,7 @@ namespace Daybreak.Core {
             if (fResult < 0)
                 return fResult;
             float fResult2 = fGain * Math.Abs(GetNoise(ff)) * m_fExponent[6];
-            for (i = 6; i < 12; i++) {
+            for (i = 7; i < 13; i++) {
                 for (int j = 0; j < m_nDimensions; j++)
                     ff[j] *= m_fLacunarity;
 

@@ -230,6 +230,7 @@ namespace Daybreak.Core.Graphics
                 for (int i = 0; i < vertices.Length; i++)
                     Vector3.Multiply(ref vertices[i].Position, scale, out vertices[i].Position);
 
+                geo.BSphere.Center *= scale;
                 geo.BSphere.Radius *= scale;
                 geo.BBox = BoundingBox.CreateFromSphere(geo.BSphere);
 
@@ -298,6 +299,8 @@ namespace Daybreak.Core.Graphics
 
                 vertexBuffer.SetData<VertexPositionNormalTexture>(vertices);
                 indexBuffer.SetData<short>(indices);
+                vertexBuffer.Dispose();
+                indexBuffer.Dispose();
 
                 geo.SetData(vertices, indices, triangleCount / 3);
                 #endregion

@@ -17,6 +17,7 @@ namespace Daybreak.Core.Graphics
         /// instance.
         /// </summary>
         private bool initialized;
+        private EventHandler deviceCreatedHandler, deviceResetHandler;
         protected internal GraphicsDeviceManager DeviceManager;
 
         protected Resource(GraphicsDeviceManager manager)
@@ -33,7 +34,9 @@ namespace Daybreak.Core.Graphics
         public void Dispose()
         {
             // Disposing releases all content, as on device creation, not the partial release used
-            // on reset.
+            // on reset, and stops following the device events.
+            this.DeviceManager.DeviceCreated -= deviceCreatedHandler;
+            this.DeviceManager.DeviceReset -= deviceResetHandler;
             this.UnloadGraphicsContent(true);
         }
 
@@ -56,14 +59,14 @@ namespace Daybreak.Core.Graphics
 
             // The handlers capture this instance, so the manager keeps it reachable while
             // subscribed. A new device replaces everything, so all content is dropped and rebuilt.
-            this.DeviceManager.DeviceCreated += (sender, e) =>
+            this.DeviceManager.DeviceCreated += deviceCreatedHandler = (sender, e) =>
                 {
                     UnloadGraphicsContent(true);
                     LoadGraphicsContent(true);
                 };
 
             // Reset passes false, so subclasses can rebuild only part of their content.
-            this.DeviceManager.DeviceReset += (sender, e) =>
+            this.DeviceManager.DeviceReset += deviceResetHandler = (sender, e) =>
                 {
                     UnloadGraphicsContent(false);
                     LoadGraphicsContent(false);
