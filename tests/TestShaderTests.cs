@@ -31,6 +31,12 @@ namespace Tests
                 AfterUpdate(this);
             }
 
+            public void ResetDevice()
+            {
+                UnloadGraphicsContent(false);
+                LoadGraphicsContent(false);
+            }
+
             public void Key(string handler)
             {
                 typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
@@ -43,19 +49,30 @@ namespace Tests
         {
             using (WatchedGame game = new WatchedGame())
             {
-                game.AfterUpdate = g => { if (g.Clock.ElapsedMilliseconds > 1200) g.Window.Close(); };
+                Texture2D opacity = null;
+                game.AfterUpdate = g =>
+                {
+                    if (g.Frames == 2)
+                    {
+                        opacity = g._model.Meshes[0].MeshParts[0].Effect.Parameters["fire_opacity_Tex"].GetValueTexture2D();
+                        g.ResetDevice();
+                    }
+                    if (g.Clock.ElapsedMilliseconds > 1200) g.Window.Close();
+                };
                 game.Run();
 
                 Effect effect = game._model.Meshes[0].MeshParts[0].Effect;
                 Assert.Equal("TransformTexture", effect.CurrentTechnique.Name);
                 Matrix lookAt = Matrix.CreateLookAt(new Vector3(0, 2, 200), Vector3.Zero, Vector3.Up);
-                Matrix projection = Matrix.CreatePerspective(MathHelper.PiOver2, 800f / 600f, 1, 1000);
+                Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 800f / 600f, 1, 1000);
                 Assert.Equal(lookAt * projection, effect.Parameters["WorldViewProj"].GetValueMatrix());
                 float time = 0;
                 for (int i = 0; i < game.Frames; i++)
                     time += 0.013f;
                 Assert.Equal(time, effect.Parameters["time_0_X"].GetValueSingle());
-                Assert.NotNull(effect.Parameters["fire_opacity_Tex"].GetValueTexture2D());
+                // A device reset keeps the textures.
+                Assert.Same(opacity, effect.Parameters["fire_opacity_Tex"].GetValueTexture2D());
+                Assert.NotNull(opacity);
                 Assert.Equal(new object[] { 2 }, ((IGraphicsDeviceService)game.Services.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice.Drawn);
                 Assert.Equal(System.Drawing.Color.FromArgb(100, 149, 237), game.Window.BackColor);
 

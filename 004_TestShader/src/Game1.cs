@@ -54,6 +54,8 @@ namespace TestShader
 
         protected override void LoadGraphicsContent(bool loadAllContent)
         {
+            // All of this content survives a device reset, so only a full load runs.
+            if (!loadAllContent) return;
             _model = content.Load<Model>("PLOSCOST");
 
             // Each reader returns the field through a closure, so a synchronize picks up the
@@ -106,10 +108,13 @@ namespace TestShader
         protected override void UnloadGraphicsContent(bool unloadAllContent)
         {
             // Only a full unload releases the model and effect loaded through this content
-            // manager.
+            // manager, and the textures loaded from file.
             if (unloadAllContent)
             {
                 content.Unload();
+                fire_base_Tex.Dispose();
+                fire_distortion_Tex.Dispose();
+                fire_opacity_Tex.Dispose();
             }
         }
 
@@ -143,7 +148,7 @@ namespace TestShader
             float proportion = (float)graphics.GraphicsDevice.Viewport.Width / (float)graphics.GraphicsDevice.Viewport.Height;
             // Установка матрицы перспективы, которая определяет как трехмерные координаты отображаются
             // на двухмерную плоскость экрана.
-            Matrix projection = Matrix.CreatePerspective(MathHelper.PiOver2, proportion, 1.0f, 1000.0f);
+            Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, proportion, 1.0f, 1000.0f);
 
             // All angles are 0, so world is the identity and worldViewProj equals lookAt *
             // projection.
