@@ -23,9 +23,9 @@ namespace Framework
 
         public override void Connect(Consumer consumer)
         {
-            // A consumer of another type becomes null here.
+            // A consumer of another type becomes null here and is left unconnected.
             DataConsumer<T> typedWriter = consumer as DataConsumer<T>;
-            this.Connect(typedWriter);
+            if (typedWriter != null) this.Connect(typedWriter);
         }
 
         private void Connect(DataConsumer<T> consumer)
