@@ -73,7 +73,7 @@ namespace TestShader
             effect.Add_Dynamic_Provider("worldViewProj", new DataProvider<Matrix>(new DataReader<Matrix>(() => { return worldViewProj; })));
             
             // Textures are loaded and their providers added here, before Connect.
-            СreateTexture();
+            CreateTexture();
 
 
 
@@ -89,7 +89,7 @@ namespace TestShader
         }
 
 
-        private void СreateTexture()
+        private void CreateTexture()
         {
             // These load relative to the working directory, outside the content pipeline, so
             // content.Unload does not release them.
