@@ -126,7 +126,6 @@ namespace TestShader
             if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed) this.Exit();
             // Для смещения текстуры по Х
             time += 0.013f;
-            float col = (float)Math.Sin(time) + 0.5f;
             // Матрица поворота по X
             Matrix rotate_X = Matrix.CreateRotationX(0f);
             // Матрица поворота по Y
@@ -144,7 +143,7 @@ namespace TestShader
             // Для корректного отображния объектов, высчитывается растояние от камеры.
             // В связи с разрешением окна. Мы положение объекта корректируем по отношению
             // к разрешению экрана.
-            float proportion = (float)graphics.GraphicsDevice.Viewport.Width / (float)graphics.GraphicsDevice.Viewport.Height;
+            float proportion = (float)graphics.GraphicsDevice.Viewport.Width / graphics.GraphicsDevice.Viewport.Height;
             // Установка матрицы перспективы, которая определяет как трехмерные координаты отображаются
             // на двухмерную плоскость экрана.
             Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, proportion, 1.0f, 1000.0f);
