@@ -12,11 +12,11 @@ namespace Daybreak.Core
         /// Holds the 16 flags in the low 16 bits; both constructors cast through ushort, so higher
         /// bits start clear.
         /// </summary>
-        int arr;
+        int bits;
 
         public BitField16(Stream stream)
         {
-            arr = (ushort)(stream.ReadByte() | (stream.ReadByte() << 8));
+            bits = (ushort)(stream.ReadByte() | (stream.ReadByte() << 8));
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace Daybreak.Core
         /// </summary>
         public BitField16(byte[] bytes)
         {
-            arr = (ushort)(bytes[0] | (bytes[1] << 8));
+            bits = (ushort)(bytes[0] | (bytes[1] << 8));
         }
 
         /// <summary>
@@ -33,8 +33,8 @@ namespace Daybreak.Core
         public byte[] ToArray()
         {
             return new byte[] { 
-                (byte)arr,
-                (byte)(arr >> 8)
+                (byte)bits,
+                (byte)(bits >> 8)
             };
         }
 
@@ -43,8 +43,8 @@ namespace Daybreak.Core
         /// </summary>
         public void WriteTo(Stream stream)
         {
-            stream.WriteByte((byte)arr);
-            stream.WriteByte((byte)(arr >> 8));
+            stream.WriteByte((byte)bits);
+            stream.WriteByte((byte)(bits >> 8));
         }
 
         /// <summary>
@@ -62,11 +62,11 @@ namespace Daybreak.Core
 
             if (value)
             {
-                arr |= ((int)(1) << (index % 16));
+                bits |= (1 << (index % 16));
             }
             else
             {
-                arr &= ~((int)(1) << (index % 16));
+                bits &= ~(1 << (index % 16));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Daybreak.Core
                 throw new ArgumentOutOfRangeException("index", "ArgumentOutOfRange_Index");
             }
 
-            return ((arr & ((int)(1) << (index % 16))) != 0);
+            return ((bits & (1 << (index % 16))) != 0);
         }
 
     }
