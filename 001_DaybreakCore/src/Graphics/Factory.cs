@@ -253,9 +253,6 @@ namespace Daybreak.Core.Graphics
 
                 #region Prepare for Rendering
 
-                int vertexCount = sGeo.vertices.Length;
-                int triangleCount = 2 * nLat * (nLong + 1);
-
                 geo.primitiveType = PrimitiveType.TriangleList;
 
                 VertexPositionNormalTexture[] vertices = sGeo.vertices;
@@ -288,21 +285,19 @@ namespace Daybreak.Core.Graphics
 
                 short[] indices = indexList.ToArray();
 
-                // From here triangleCount holds the index count, which is why it is divided by
-                // three below and doubled for the byte size of the 16-bit index buffer.
-                triangleCount = indices.Length;
+                int indexCount = indices.Length;
 
                 GraphicsDevice device = DeviceManager.GraphicsDevice;
 
                 VertexBuffer vertexBuffer = new VertexBuffer(device, sGeo.vertices.Length * VertexPositionNormalTexture.SizeInBytes, ResourceUsage.None, ResourceManagementMode.Automatic);
-                IndexBuffer indexBuffer = new IndexBuffer(device, triangleCount * 2, ResourceUsage.None, ResourceManagementMode.Automatic, IndexElementSize.SixteenBits);
+                IndexBuffer indexBuffer = new IndexBuffer(device, indexCount * 2, ResourceUsage.None, ResourceManagementMode.Automatic, IndexElementSize.SixteenBits);
 
                 vertexBuffer.SetData<VertexPositionNormalTexture>(vertices);
                 indexBuffer.SetData<short>(indices);
                 vertexBuffer.Dispose();
                 indexBuffer.Dispose();
 
-                geo.SetData(vertices, indices, triangleCount / 3);
+                geo.SetData(vertices, indices, indexCount / 3);
                 #endregion
                 return geo;
             }
@@ -327,8 +322,6 @@ namespace Daybreak.Core.Graphics
 
                 geo.BBox = bbox;
                 geo.BSphere = bsph;
-
-                int triangleCount = 36;
 
                 geo.primitiveType = PrimitiveType.TriangleList;
 
@@ -468,8 +461,6 @@ namespace Daybreak.Core.Graphics
                         indices[i * 6 + 4] = (short)(i * 4);
                     }
                 }
-
-                GraphicsDevice device = DeviceManager.GraphicsDevice;
 
                 // This runs after the per-face coordinates are assigned, so whatever it writes is
                 // what gets stored.
