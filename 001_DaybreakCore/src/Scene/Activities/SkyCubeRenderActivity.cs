@@ -47,11 +47,8 @@ namespace Daybreak.Core.Scene.Activities
             renderer.Device.RenderState.DepthBufferWriteEnable = false;
             renderer.Device.RenderState.AlphaBlendEnable = false;
 
-            // Only the inverse view is passed, so the sky follows camera rotation; the name says
-            // view-projection, but no projection is included.
-            Matrix invViewProj = renderer.DefaultCamera.InverseView;
-
-            cubeMapEffect.WorldViewIXf = invViewProj;
+            // Only the inverse view is passed, so the sky follows camera rotation.
+            cubeMapEffect.WorldViewIXf = renderer.DefaultCamera.InverseView;
 
             renderer.RenderFullScreenQuad(cubeMapEffect);
 
